@@ -1,0 +1,6 @@
+internal enum KickCode
+{
+	eDUPLICATE_LOGIN,
+	eBLOCK_LOGIN,
+	eLOGIN_TIMEOUT
+}
