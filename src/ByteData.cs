@@ -101,8 +101,9 @@ public class ByteDatas {
             return byteData;
         }
         set {
+            int data = value.Value();
             byteData.SetIndex(index);
-            byteData.Set(value.Value());
+            byteData.Set(data);
         }
     }
     public int Length {
@@ -184,7 +185,7 @@ public class ByteData {
         for (int i = 0; i < 7 - endIndex; i++)
             lt |= 1 << i;
 
-        for (int i = 0; i < ly; i++)
+        for (int i = 0; i <= endIndex; i++)
             lt <<= 1;
 
         for (int i = 0; i < startIndex; i++)

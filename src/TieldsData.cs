@@ -110,7 +110,7 @@ public class TieldsData
 
     public bool GetTieldNumWithIndex(int index, out Vector2 v)
     {
-        if (index < 0 || index > this.byteArrayList.Length)
+        if (index < 0 || index >= this.byteArrayList.Length)
         {
             v = new Vector2(-1, -1);
             return false;
