@@ -153,8 +153,8 @@ public class TieldCells {
         Vector2 rb = new Vector2(pos.x + newSize.x, pos.y - newSize.y);
 
         // Only the cells under the four corners are recorded, and the set drops repeats when
-        // corners share a cell; cells strictly between the corners are not recorded. Corners left
-        // of or below the map are dropped.
+        // corners share a cell; cells strictly between the corners are not recorded. Corners outside
+        // the map are dropped.
         int index = -1;
         if (GetCellIndexWithMapPoint(lt, out index))
             cellIndexs.Add(index);
@@ -201,11 +201,11 @@ public class TieldCells {
         return true;
     }
     /// <summary>
-    /// Only a negative index fails; with 4 columns, num (1, 2) gives 1 + 2 * 4 = 9.
+    /// A num outside the grid fails; with 4 columns, num (1, 2) gives 1 + 2 * 4 = 9.
     /// </summary>
     public bool GetCellIndexWithNum(Vector2 num, out int index) {//得到 格子统计数 对应的索引，以左下角的格子为 0 从0开始计数
         index = (int)num.x + (int)num.y * xCellNum;
-        if (index < 0)
+        if (num.x < 0 || num.y < 0 || num.x >= xCellNum || num.y >= yCellNum)
             return false;
 
         return true;
