@@ -21,7 +21,7 @@ public class TieldMap : MonoBehaviour
         {
             _velocity = Vector2.ClampMagnitude(value, maxVelocity);
             var v = _velocity.normalized;
-            float w = Mathf.Abs(v.y) / v.magnitude;
+            float w = Mathf.Abs(v.y);
             float t = 1f - 0.5f * w;
             _velocity *= t;
         }
@@ -143,9 +143,9 @@ public class TieldMap : MonoBehaviour
 
     public bool GetTieldInfo(int tieldindex, out int value)
     {
-        value = -1;
         if (tieldinfos.TryGetValue(tieldindex, out value))
             return true;
+        value = -1;
         return false;
     }
     #endregion
@@ -158,7 +158,7 @@ public class TieldMap : MonoBehaviour
         if (h % 2 == 0)
             pos += new Vector2(tieldsData.halfPixleWidth, 0);
         int wide = h * tieldsData.gridPixleWidth;
-        TieldCells.Box box = tieldCells.registerBox(pos, new Vector2(wide, wide * 0.5f));
+        TieldCells.Box box = AddBox(pos, new Vector2(wide, wide * 0.5f));
         box.type = t;
         box.value = s;
     }
@@ -185,7 +185,7 @@ public class TieldMap : MonoBehaviour
         TextAsset ta = Resources.Load<TextAsset>(filename);
         ba.writeBytes(ta.bytes);
         tieldinfos.Clear();
-        while (ba.dataSize() > 6)
+        while (ba.dataSize() >= 6)
         {
             int index = ba.readInt32();
             int value = ba.readInt16();
@@ -618,7 +618,7 @@ public class TieldMap : MonoBehaviour
 
     public void UpdateInertia()
     {
-        if (!dragging && Mathf.Abs(_velocity.x) > 0.2f)
+        if (!dragging && _velocity != Vector2.zero)
         {
             //dif. frame rate behaves better like that
             Vector2 ds = _velocity * Mathf.Min(Time.unscaledDeltaTime, 0.06f);
