@@ -153,8 +153,8 @@ public class TieldCells {
         Vector2 rb = new Vector2(pos.x + newSize.x, pos.y - newSize.y);
 
         // Only the cells under the four corners are recorded, and the set drops repeats when
-        // corners share a cell; cells strictly between the corners are not recorded. Corners outside
-        // the map are dropped.
+        // corners share a cell; cells strictly between the corners are not recorded. Corners
+        // outside the map are dropped.
         int index = -1;
         if (GetCellIndexWithMapPoint(lt, out index))
             cellIndexs.Add(index);
