@@ -121,6 +121,5 @@ public static class Program {
             last = size;
         }
         Console.WriteLine(last < 0 ? "deleted {0}" : "kept {0}", file);
-        Environment.Exit(0);
     }
 }

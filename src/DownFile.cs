@@ -1,7 +1,7 @@
 /*
  * Keeps a queue of requested downloads and a background thread that repeatedly takes one entry
  * under a lock and starts an asynchronous WebClient download to its local path. Progress events
- * log the speed from a shared stopwatch that is started before each download. The completion event
+ * log the speed from each download's own stopwatch, started before it. The completion event
  * hashes the saved file with MD5 and deletes it when the hash differs.
  */
 using System;
@@ -16,6 +16,7 @@ public class DownFileInfo
 	public string url;
 	public string filePath;
 	public string md5;
+	public System.Diagnostics.Stopwatch sw = new System.Diagnostics.Stopwatch();
 }
 public class ProgressInfo
 {
@@ -42,9 +43,9 @@ public class WebDownloader
 					_Download();
 				}
 	        });
+		thread.IsBackground = true;
 		thread.Start();
 	}
-	private System.Diagnostics.Stopwatch sw=new System.Diagnostics.Stopwatch();
 	private void _Download()
 	{
 		lock(_downQueue)
@@ -58,7 +59,7 @@ public class WebDownloader
 				{
 					using (WebClient client= new WebClient())
 					{
-							sw.Start();
+							fileInfo.sw.Start();
 						client.DownloadProgressChanged += ProgressChanged;
 						client.DownloadFileCompleted += DownloadCompleted;
 						// The DownFileInfo goes in as user state so DownloadCompleted can get back
@@ -77,13 +78,14 @@ public class WebDownloader
 	}
 	private void ProgressChanged(object sender, DownloadProgressChangedEventArgs e)
 	{
+		System.Diagnostics.Stopwatch sw = ((DownFileInfo)e.UserState).sw;
 		// Speed is bytes received / 1024 / elapsed seconds, so 512000 bytes after 2 seconds logs
 		// "250.00 kb/s".
 		string abc =string.Format("{0} kb/s", ( e.BytesReceived / 1024d / sw.Elapsed.TotalSeconds).ToString("0.00"));
 		Debug.Log(abc);
 		if(e.ProgressPercentage == 100  && e.BytesReceived ==  e.TotalBytesToReceive )
 		 {  
-            // Resetting zeroes the elapsed time, so the next download's Start counts from zero.
+            // Resetting stops this download's stopwatch once its last byte is in.
             sw.Reset();  
         }
 

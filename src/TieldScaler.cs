@@ -7,5 +7,5 @@ public class TieldScaler : MonoBehaviour {
     public Vector2 tieldMapPosition;
     public bool valid = true;
     [Range(0f, 1.0f)]
-    public float scaleRate = -0.1f;
+    public float scaleRate = 0.1f;
 }

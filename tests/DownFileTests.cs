@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
@@ -39,6 +40,9 @@ public class DownFileTests {
         downloader.AddDwonloadTask(url + "kept.bin", kept, Convert.ToHexString(MD5.HashData(payload)).ToLowerInvariant());
         downloader.AddDwonloadTask(url + "deleted.bin", deleted, "0123456789abcdef0123456789abcdef");
         downloader.StartDwonload();
+        // The worker never ends, so only a background thread lets the process exit.
+        Thread worker = (Thread)typeof(WebDownloader).GetField("thread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(downloader);
+        Assert.True(worker.IsBackground);
         Assert.True(server.Wait(10000));
         Stopwatch sw = Stopwatch.StartNew();
         while (sw.ElapsedMilliseconds < 10000 && (File.Exists(deleted) || !File.Exists(kept) || new FileInfo(kept).Length < payload.Length))
