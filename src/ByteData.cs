@@ -31,8 +31,8 @@ public class ByteDatasList {
     /// GetByteDatas takes later.
     /// </summary>
     public int newByteDatas() {
-        ByteDatas t_en = new ByteDatas(bytesLength);
-        byteDatasList.Add(t_en);
+        ByteDatas byteDatas = new ByteDatas(bytesLength);
+        byteDatasList.Add(byteDatas);
         return byteDatasList.Count - 1;
     }
     public int Length {
@@ -170,30 +170,30 @@ public class ByteData {
             return;
         if (startIndex < 0 || startIndex > 7)
             return;
-        int ly = endIndex - startIndex + 1;
+        int length = endIndex - startIndex + 1;
 
         int copiedAvailableData = 0;
 
-        int lt = 0;
-        for (int i = 0; i < ly; i++)
-            lt |= 1 << i;
+        int mask = 0;
+        for (int i = 0; i < length; i++)
+            mask |= 1 << i;
 
-        copiedAvailableData = lt & data;
+        copiedAvailableData = mask & data;
         copiedAvailableData <<= startIndex;
 
-        lt = 0;
+        mask = 0;
         for (int i = 0; i < 7 - endIndex; i++)
-            lt |= 1 << i;
+            mask |= 1 << i;
 
         for (int i = 0; i <= endIndex; i++)
-            lt <<= 1;
+            mask <<= 1;
 
         for (int i = 0; i < startIndex; i++)
-            lt |= 1 << i;
+            mask |= 1 << i;
 
-        int nd = bytes[byteIndex];
-        nd &= lt;
-        copiedAvailableData |= nd;
+        int current = bytes[byteIndex];
+        current &= mask;
+        copiedAvailableData |= current;
 
         bytes[byteIndex] = (byte)copiedAvailableData;
     }
@@ -207,19 +207,19 @@ public class ByteData {
         if (startIndex < 0 || startIndex > 7)
             return -1;
 
-        int ly = endIndex - startIndex + 1;
+        int length = endIndex - startIndex + 1;
 
         int copiedAvailableData = 0;
 
-        int lt = 0;
-        for (int i = 0; i < ly; i++)
-            lt |= 1 << i;
+        int mask = 0;
+        for (int i = 0; i < length; i++)
+            mask |= 1 << i;
 
-        lt <<= startIndex;
+        mask <<= startIndex;
 
-        int nd = bytes[byteIndex];
+        int current = bytes[byteIndex];
 
-        copiedAvailableData = lt & nd;
+        copiedAvailableData = mask & current;
 
         for (int i = 0; i < startIndex; i++)
             copiedAvailableData >>= 1;

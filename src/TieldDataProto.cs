@@ -24,11 +24,11 @@ public class TieldDataProto {
         return byteData.Value(0, 4);
     }
     public static void SetHoldId(TieldsData tieldsData, int index, int style) {
-        var bid = tieldsData.GetByteDatas(1).GetByteData(index);
-        if (bid == null)
+        var byteData = tieldsData.GetByteDatas(1).GetByteData(index);
+        if (byteData == null)
             return;
 
-        bid.Set(0, 6, style);
+        byteData.Set(0, 6, style);
     }
     public static int GetHoldId(TieldsData tieldsData, int index) {
         var byteData = tieldsData.GetByteDatas(1).GetByteData(index);
@@ -85,11 +85,11 @@ public class TieldDataProto {
         return byteData.Value(0, 6);
     }
     public static bool GetTieldClosed(TieldsData tieldsData, int index) {
-        var bs = tieldsData.GetByteDatas(1).GetByteData(index);
-        if (bs == null)
+        var byteData = tieldsData.GetByteDatas(1).GetByteData(index);
+        if (byteData == null)
             return false;
 
-        if (bs.Test(128))
+        if (byteData.Test(128))
             return true;
         return false;
     }
