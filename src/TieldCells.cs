@@ -54,9 +54,9 @@ public class TieldCells {
         //中点坐标对应格子左下角角落坐标的偏移
         offset = new Vector2(totalWidth, totalHeight) * 0.5f;
 
-        xCellNum = (int)Mathf.CeilToInt((float)totalWidth / (float)cellWidth);
-        yCellNum = (int)Mathf.CeilToInt((float)totalHeight / (float)cellHeight);
-        totalCellNum = (int)xCellNum * (int)yCellNum;
+        xCellNum = Mathf.CeilToInt(totalWidth / cellWidth);
+        yCellNum = Mathf.CeilToInt(totalHeight / cellHeight);
+        totalCellNum = xCellNum * yCellNum;
     }
 
     int xCellNum = 0;
@@ -64,8 +64,8 @@ public class TieldCells {
     int totalCellNum = 0;
 
     public void newCellLayer() {
-        List<Box>[] bxs = new List<Box>[totalCellNum];
-        boxsSets.Add(bxs);
+        List<Box>[] layerBoxs = new List<Box>[totalCellNum];
+        boxsSets.Add(layerBoxs);
     }
 
     /// <summary>
@@ -75,11 +75,11 @@ public class TieldCells {
     public List<Box> GetBoxListWithIndex(int index, int layer = 0) {
         if (layer >= boxsSets.Count)
             return null;
-        List<Box>[] bxs = boxsSets[layer];
-        if (index < 0 || index >= bxs.Length)
+        List<Box>[] layerBoxs = boxsSets[layer];
+        if (index < 0 || index >= layerBoxs.Length)
             return null;
 
-        return bxs[index];
+        return layerBoxs[index];
     }
     /// <summary>
     /// Merges the lists of the given cells and keeps each box once by id, in first-seen order;
@@ -88,13 +88,13 @@ public class TieldCells {
     public List<Box> GetBoxListWithIndexs(List<int> indexs, int layer = 0) {
         if (layer >= boxsSets.Count)
             return null;
-        List<Box>[] bxs = boxsSets[layer];
+        List<Box>[] layerBoxs = boxsSets[layer];
 
         List<Box> result = new List<Box>();
 
         HashSet<int> hashSet = new HashSet<int>();
         foreach (var index in indexs) {
-            if (index < 0 || index >= bxs.Length)
+            if (index < 0 || index >= layerBoxs.Length)
                 continue;
             List<Box> boxs = GetBoxListWithIndex(index, layer);
             if (boxs != null) {
@@ -126,10 +126,10 @@ public class TieldCells {
 
         if (layer >= boxsSets.Count)
             return;
-        List<Box>[] bxs = boxsSets[layer];
+        List<Box>[] layerBoxs = boxsSets[layer];
 
         foreach (var index in box.cellIndexs) {
-            List<Box> boxs = bxs[index];
+            List<Box> boxs = layerBoxs[index];
             if (boxs == null) {
                 continue;
             }
@@ -139,10 +139,10 @@ public class TieldCells {
     public Box registerBox(Vector2 pos, Vector2 size, int layer = 0) {
         if (layer >= boxsSets.Count)
             return null;
-        List<Box>[] bxs = boxsSets[layer];
+        List<Box>[] layerBoxs = boxsSets[layer];
 
         // The counter is static, so ids are unique across all TieldCells instances.
-        int tboxid = s_boxid++;
+        int id = s_boxid++;
         HashSet<int> cellIndexs = new HashSet<int>();//四个顶点的格子序号集
 
         Vector2 newSize = size * 0.5f;
@@ -166,21 +166,20 @@ public class TieldCells {
             cellIndexs.Add(index);
 
         Box box = new Box();
-        box.id = tboxid;
+        box.id = id;
         box.mapPoint = pos;
         box.size = size;
 
-        id2boxDict.Add(tboxid, box);
+        id2boxDict.Add(id, box);
 
-        foreach (var indexObj in cellIndexs) {
-            index = indexObj;
-            List<Box> boxs = bxs[index];
+        foreach (int cellIndex in cellIndexs) {
+            List<Box> boxs = layerBoxs[cellIndex];
             if (boxs == null) {
-                bxs[index] = new List<Box>();
-                boxs = bxs[index];
+                layerBoxs[cellIndex] = new List<Box>();
+                boxs = layerBoxs[cellIndex];
             }
 
-            box.cellIndexs.Add(index);
+            box.cellIndexs.Add(cellIndex);
 
             boxs.Add(box);
         }
@@ -191,11 +190,11 @@ public class TieldCells {
     /// 30-wide cells, x = -20 becomes 30 and ceil(1) - 1 gives column 0, x = -19 gives column 1,
     /// and x = -50 gives -1 and fails.
     /// </summary>
-    public bool GetCellNumWithMapPoint(Vector2 point, out Vector2 tieldNum) {//得到 地图坐标 对应的 格子统计数，以左下角的格子为 0,0 从0开始计数
+    public bool GetCellNumWithMapPoint(Vector2 point, out Vector2 cellNum) {//得到 地图坐标 对应的 格子统计数，以左下角的格子为 0,0 从0开始计数
         point += offset;
-        tieldNum.x = (int)Mathf.CeilToInt((float)point.x / (float)cellWidth) - 1;
-        tieldNum.y = (int)Mathf.CeilToInt((float)point.y / (float)cellHeight) - 1;
-        if (tieldNum.x < 0 || tieldNum.y < 0)
+        cellNum.x = Mathf.CeilToInt(point.x / cellWidth) - 1;
+        cellNum.y = Mathf.CeilToInt(point.y / cellHeight) - 1;
+        if (cellNum.x < 0 || cellNum.y < 0)
             return false;
 
         return true;
@@ -276,9 +275,9 @@ public class TieldCells {
                 if (x < 0)
                     continue;
 
-                int ind = -1;
-                if (GetCellIndexWithNum(new Vector2(x, y), out ind))
-                    dict.Add(ind, 0);
+                int index = -1;
+                if (GetCellIndexWithNum(new Vector2(x, y), out index))
+                    dict.Add(index, 0);
             }
         }
         return true;
