@@ -55,18 +55,18 @@ public class TieldCell : MonoBehaviour {
         Vector2 min = mapPoint - newSize;
 
         Vector2 lt = new Vector2(min.x, min.y + size.y);
-        Vector2 rb = min + size;
-        Vector2 rt = new Vector2(min.x + size.x, min.y);
+        Vector2 rt = min + size;
+        Vector2 rb = new Vector2(min.x + size.x, min.y);
 
         min = gameObject.transform.parent.TransformVector(min);
         lt = gameObject.transform.parent.TransformVector(lt);
-        rb = gameObject.transform.parent.TransformVector(rb);
         rt = gameObject.transform.parent.TransformVector(rt);
+        rb = gameObject.transform.parent.TransformVector(rb);
 
         Gizmos.DrawLine(min, lt);
-        Gizmos.DrawLine(lt, rb);
-        Gizmos.DrawLine(rb, rt);
-        Gizmos.DrawLine(rt, min);
+        Gizmos.DrawLine(lt, rt);
+        Gizmos.DrawLine(rt, rb);
+        Gizmos.DrawLine(rb, min);
     }
     /// <summary>
     /// localPosition is taken as the cell's lower-left corner, so half the size is added to get the
