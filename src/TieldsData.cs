@@ -57,7 +57,7 @@ public class TieldsData
     {
         gridPixleWidth = gridWidth;
         gridWidthNum = gridNum;
-        UpdateParamter();
+        UpdateParameter();
     }
 
     public Vector2 GetMapPivot()
@@ -65,9 +65,9 @@ public class TieldsData
         return mapPivot;
     }
 
-    void UpdateParamter()
+    void UpdateParameter()
     {
-        halfPixleWidth = (int)(gridPixleWidth / 2);
+        halfPixleWidth = gridPixleWidth / 2;
         matrixA1 = new Vector2(1.0f / gridPixleWidth, -1.0f / halfPixleWidth);
         matrixA2 = new Vector2(1.0f / gridPixleWidth, 1.0f / halfPixleWidth);
         matrixB1 = new Vector2(gridPixleWidth / 2f, gridPixleWidth / 2f);
