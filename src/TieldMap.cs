@@ -34,12 +34,9 @@ public class TieldMap : MonoBehaviour
 
         public GameObject GetGameObject(int index)
         {
-            GameObject outget;
-            if (gameObjects.TryGetValue(index, out outget))
-            {
-                return outget;
-            }
-            return outget;
+            GameObject go;
+            gameObjects.TryGetValue(index, out go);
+            return go;
         }
 
         public void AddGameObject(int index, GameObject go)
@@ -78,18 +75,18 @@ public class TieldMap : MonoBehaviour
 
             goPoses.Sort(delegate(KeyValuePair<Vector2, GameObject> p1, KeyValuePair<Vector2, GameObject> p2)
             {
-                Vector2 pp1 = p1.Value.transform.localPosition;
-                Vector2 pp2 = p2.Value.transform.localPosition;
+                Vector2 pos1 = p1.Value.transform.localPosition;
+                Vector2 pos2 = p2.Value.transform.localPosition;
 
-                if (pp1.y < pp2.y)
+                if (pos1.y < pos2.y)
                 {
                     return 1;
                 }
-                else if (pp1.y == pp2.y)
+                else if (pos1.y == pos2.y)
                 {
-                    if (pp1.x < pp2.x)
+                    if (pos1.x < pos2.x)
                         return -1;
-                    else if (pp1.x == pp2.x)
+                    else if (pos1.x == pos2.x)
                         return 0;
                     else
                         return 1;
@@ -101,11 +98,11 @@ public class TieldMap : MonoBehaviour
             }
             );
 
-            var goposesitorator = goPoses.GetEnumerator();
+            var goPosesEnumerator = goPoses.GetEnumerator();
             int index = 0;
-            while (goposesitorator.MoveNext())
+            while (goPosesEnumerator.MoveNext())
             {
-                GameObject go = goposesitorator.Current.Value;
+                GameObject go = goPosesEnumerator.Current.Value;
                 if (go != null)
                 {
                     Transform tr = go.transform;
@@ -135,9 +132,7 @@ public class TieldMap : MonoBehaviour
     #region Tield info
     public void SetTieldInfo(int tieldindex, int value)
     {
-        int oldvalue;
-        if (tieldinfos.TryGetValue(tieldindex, out oldvalue))
-            tieldinfos.Remove(tieldindex);
+        tieldinfos.Remove(tieldindex);
         tieldinfos.Add(tieldindex, value);
     }
 
@@ -310,12 +305,11 @@ public class TieldMap : MonoBehaviour
         Transform tr = go.transform;
         if (!go.activeInHierarchy)
             return;
-        Vector2 pos = WorldToScreen((Vector2) tr.position);
+        Vector2 pos = WorldToScreen(tr.position);
         float curY = pos.y;
         float dif = curY - minY;
-        float pre = scaleRate;
         float rate = dif / height;
-        float scale = 1f - rate * (pre * regularScale);
+        float scale = 1f - rate * (scaleRate * regularScale);
         scale = Mathf.Clamp(scale, 0, 2);
         go.transform.localScale = new Vector3(scale, scale, 1);
     }
@@ -344,12 +338,12 @@ public class TieldMap : MonoBehaviour
     private bool UpdateDrawList(out HashSet<int> tieldNums)
     {
         tieldNums = null;
-        Vector2 lb = ScreenToMap(new Vector2(0, ECamera.pixelHeight));
-        Vector2 ru = ScreenToMap(new Vector2(ECamera.pixelWidth, 0));
+        Vector2 luPoint = ScreenToMap(new Vector2(0, ECamera.pixelHeight));
+        Vector2 rbPoint = ScreenToMap(new Vector2(ECamera.pixelWidth, 0));
         Vector2 luNum;
-        tieldsData.GetTieldNumWithMapPoint(lb, out luNum);
+        tieldsData.GetTieldNumWithMapPoint(luPoint, out luNum);
         Vector2 rbNum;
-        tieldsData.GetTieldNumWithMapPoint(ru, out rbNum);
+        tieldsData.GetTieldNumWithMapPoint(rbPoint, out rbNum);
         bool isChanged = luTieldNum != luNum || rbTieldNum != rbNum;
         if (!isChanged)
             return false;
@@ -428,7 +422,7 @@ public class TieldMap : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-        foreach (var p in sytleDict)
+        foreach (var p in styleDict)
         {
             caches.Add(p.Key, new Queue<GameObject>());
         }
@@ -436,7 +430,7 @@ public class TieldMap : MonoBehaviour
         lbCellNum = new Vector2(-1, -1);
     }
 
-    GameObject GetCacheCellObejct()
+    GameObject GetCacheCellObject()
     {
         GameObject go = null;
         if (cellsCache.Count > 0)
@@ -447,7 +441,7 @@ public class TieldMap : MonoBehaviour
         }
         go = new GameObject("cell");
         go.transform.SetParent(transform);
-        var cell = go.AddComponent<TieldCell>();
+        go.AddComponent<TieldCell>();
         return go;
     }
 
@@ -507,7 +501,7 @@ public class TieldMap : MonoBehaviour
 
         foreach (int p in addCells)
         {
-            GameObject go = GetCacheCellObejct();
+            GameObject go = GetCacheCellObject();
             Vector2 num;
             Vector2 pos;
             num = tieldCells.GetNumWithIndex(p);
@@ -567,7 +561,6 @@ public class TieldMap : MonoBehaviour
             return false;
         ruCellNum = ruNum;
         lbCellNum = lbNum;
-        list = new HashSet<int>();
         return tieldCells.GetCellsList(lbNum, ruNum, out list);
     }
 
@@ -600,8 +593,8 @@ public class TieldMap : MonoBehaviour
         if (updateTieldNums.Count > 0)
         {
             List<int> tmp = updateTieldNums.ToList();
-            OnUpdateTields(emptyVectorList, tmp);
-            OnUpdateTields(tmp, emptyVectorList);
+            OnUpdateTields(emptyTieldList, tmp);
+            OnUpdateTields(tmp, emptyTieldList);
             updateTieldNums.Clear();
         }
         if (isSort)
@@ -653,7 +646,7 @@ public class TieldMap : MonoBehaviour
     private Queue<GameObject> tieldsCache = new Queue<GameObject>();
     private Dictionary<int, Queue<GameObject>> caches = new Dictionary<int, Queue<GameObject>>();
     private Queue<GameObject> cellsCache = new Queue<GameObject>();
-    private Dictionary<int, string> sytleDict = new Dictionary<int, string>();
+    private Dictionary<int, string> styleDict = new Dictionary<int, string>();
     private List<SortGroup> sortGroups = new List<SortGroup>();
     private List<TieldCells.Box> newBoxs = new List<TieldCells.Box>();
     private HashSet<int> updateTieldNums = new HashSet<int>();
@@ -685,6 +678,6 @@ public class TieldMap : MonoBehaviour
     private List<int> removeCells = new List<int>();
     private List<int> addCells = new List<int>();
     bool isSort = false;
-    private List<int> emptyVectorList = new List<int>();
+    private List<int> emptyTieldList = new List<int>();
     private List<TieldCells.Box> emptyBoxList = new List<TieldCells.Box>();
 }
