@@ -81,8 +81,8 @@ public class WebDownloader
 		System.Diagnostics.Stopwatch sw = ((DownFileInfo)e.UserState).sw;
 		// Speed is bytes received / 1024 / elapsed seconds, so 512000 bytes after 2 seconds logs
 		// "250.00 kb/s".
-		string abc =string.Format("{0} kb/s", ( e.BytesReceived / 1024d / sw.Elapsed.TotalSeconds).ToString("0.00"));
-		Debug.Log(abc);
+		string speed =string.Format("{0} kb/s", ( e.BytesReceived / 1024d / sw.Elapsed.TotalSeconds).ToString("0.00"));
+		Debug.Log(speed);
 		if(e.ProgressPercentage == 100  && e.BytesReceived ==  e.TotalBytesToReceive )
 		 {  
             // Resetting stops this download's stopwatch once its last byte is in.
